@@ -14,9 +14,9 @@ public class Volume : MonoBehaviour
     }
     public void VolumeChanged()
     {
-        // Mixer attenuation in decibels is 20*ln(value): 1 gives 0 dB, 0.001 about -138 dB. A
+        // Mixer attenuation in decibels is 20*log10(value): 1 gives 0 dB, 0.001 gives -60 dB. A
         // value of 0 would give negative infinity.
-        masterVol.SetFloat("MasterVol",Mathf.Log(VolumeSlider.value) * 20);
+        masterVol.SetFloat("MasterVol",Mathf.Log10(VolumeSlider.value) * 20);
     }
 
     public void ToggleMute()
