@@ -38,7 +38,6 @@ public static class Host
 
     public static void Main()
     {
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Console.WriteLine(Start());
         string line;
         while (!Application.hasQuit && (line = Console.ReadLine()) != null)
@@ -50,6 +49,7 @@ public static class Host
     /// </summary>
     public static string Start()
     {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Engine.BuildScene = Build;
         SceneManager.LoadScene("Title");
         return RunFrames();
