@@ -47,11 +47,13 @@ public class FadePanel : MonoBehaviour
         // Replaces any pending callback, so only the latest request's callback runs.
         callbackAction = act;
         fadeIn = true;
+        fadeOut = false;
     }
 
     public void FadeOut(UnityAction act)
     {
         callbackAction = act;
         fadeOut = true;
+        fadeIn = false;
     }
 }

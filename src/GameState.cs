@@ -1143,10 +1143,12 @@ public class GameState : MonoBehaviour
     {
         currentSoul.SoulName = InputName.text;
 
-        // Spaces become underscores and the file is named after the soul with a ".soul" extension.
+        // Spaces, and characters that a file name can't hold such as '/', become underscores, so
+        // the file stays in the data folder and is named after the soul with a ".soul" extension.
         // Example: "Old Man" is saved as "Old_Man.soul". A soul with the same name overwrites the
         // earlier file because of FileMode.Create.
         string path = currentSoul.SoulName.Replace(' ', '_');
+        foreach (char c in Path.GetInvalidFileNameChars()) path = path.Replace(c, '_');
 
         path = Path.Combine(Application.persistentDataPath, path + ".soul");
 

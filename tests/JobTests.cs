@@ -74,6 +74,16 @@ public class JobTests
         panel.gameObject.SendMessage("FadeOut", (UnityAction)(() => calls++));
         RunFrames(26);
         Assert.Equal((1f, 2), (panel.canvasGroup.alpha, calls));
+
+        // Turned back midway, a fade runs the other way and calls only the latest callback.
+        panel.gameObject.SendMessage("FadeIn", (UnityAction)(() => calls += 10));
+        RunFrames(10);
+        panel.gameObject.SendMessage("FadeOut", (UnityAction)(() => calls += 100));
+        RunFrames(5);
+        Assert.Equal(0.8f, MathF.Round(panel.canvasGroup.alpha, 3));
+        panel.gameObject.SendMessage("FadeIn", (UnityAction)(() => calls += 1000));
+        RunFrames(26);
+        Assert.Equal((0f, 1002), (panel.canvasGroup.alpha, calls));
     }
 
     [Fact]
