@@ -53,7 +53,7 @@ public class GameState : MonoBehaviour
     /// of the journey shuffle, and questions 4 to 6 read indices 0 to 2 of the destination shuffle.
     /// Each question array therefore needs at least three entries.
     /// </summary>
-    List<string> strings;
+    List<string> shuffledQuestions;
 
     public Text TextCoins;
     /// <summary>
@@ -199,7 +199,7 @@ public class GameState : MonoBehaviour
 
                 TextCoins.text = playerCoins.ToString();
 
-                strings = new List<string>();
+                shuffledQuestions = new List<string>();
                 firstTime = true;
 
                 CameraRig.position = JourneyWaypoints[0].position;
@@ -300,16 +300,16 @@ public class GameState : MonoBehaviour
                 // The first element is added, then each later one is inserted at a random slot in
                 // 0..Count. This builds a random order. Example: with three questions, the second
                 // one lands before or after the first, and the third lands in any of three places.
-                strings.Clear();
-                strings.Add(JourneyQs[0]);
+                shuffledQuestions.Clear();
+                shuffledQuestions.Add(JourneyQs[0]);
 
                 for (int i = 1; i < JourneyQs.Length; i++)
                 {
-                    strings.Insert(UnityEngine.Random.Range(0, strings.Count + 1), JourneyQs[i]);
+                    shuffledQuestions.Insert(UnityEngine.Random.Range(0, shuffledQuestions.Count + 1), JourneyQs[i]);
                 }
 
                 // Only the first three shuffled entries are asked. The rest are never shown.
-                TextPrompt.text = strings[0];
+                TextPrompt.text = shuffledQuestions[0];
 
                 currentSoul.Question1 = TextPrompt.text;
 
@@ -377,7 +377,7 @@ public class GameState : MonoBehaviour
                 }
                 break;
             case State.Question2Setup:
-                TextPrompt.text = strings[1];
+                TextPrompt.text = shuffledQuestions[1];
 
                 currentSoul.Question2 = TextPrompt.text;
 
@@ -438,7 +438,7 @@ public class GameState : MonoBehaviour
                 }
                 break;
             case State.Question3Setup:
-                TextPrompt.text = strings[2];
+                TextPrompt.text = shuffledQuestions[2];
 
                 currentSoul.Question3 = TextPrompt.text;
 
@@ -592,7 +592,7 @@ public class GameState : MonoBehaviour
                 }
                 break;
             case State.Question4Setup:
-                strings.Clear();
+                shuffledQuestions.Clear();
 
                 string[] DestinationQs;
 
@@ -614,14 +614,14 @@ public class GameState : MonoBehaviour
                         break;
                 }
 
-                strings.Add(DestinationQs[0]);
+                shuffledQuestions.Add(DestinationQs[0]);
 
                 for (int i = 1; i < DestinationQs.Length; i++)
                 {
-                    strings.Insert(UnityEngine.Random.Range(0, strings.Count + 1), DestinationQs[i]);
+                    shuffledQuestions.Insert(UnityEngine.Random.Range(0, shuffledQuestions.Count + 1), DestinationQs[i]);
                 }
 
-                TextPrompt.text = strings[0];
+                TextPrompt.text = shuffledQuestions[0];
 
                 currentSoul.Question4 = TextPrompt.text;
 
@@ -688,7 +688,7 @@ public class GameState : MonoBehaviour
                 }
                 break;
             case State.Question5Setup:
-                TextPrompt.text = strings[1];
+                TextPrompt.text = shuffledQuestions[1];
 
                 currentSoul.Question5 = TextPrompt.text;
 
@@ -752,7 +752,7 @@ public class GameState : MonoBehaviour
                 }
                 break;
             case State.Question6Setup:
-                TextPrompt.text = strings[2];
+                TextPrompt.text = shuffledQuestions[2];
 
                 currentSoul.Question6 = TextPrompt.text;
 
