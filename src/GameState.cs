@@ -23,7 +23,7 @@ public class GameState : MonoBehaviour
     /// Static so that other scripts can see the current phase. Start resets it, so a reloaded scene
     /// always begins at FreshStart.
     /// </summary>
-    public static GameState.State GameLoopState;
+    public static State GameLoopState;
 
     public GameObject UINewSoul;
     public GameObject UITextInput;
